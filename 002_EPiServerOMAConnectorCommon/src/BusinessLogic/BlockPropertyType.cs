@@ -1,0 +1,12 @@
+namespace EPiServerOMAConnector.Common.BusinessLogic
+{
+    /// <summary>
+    /// Text and Date keep the same numbers as in PagePropertyType.
+    /// </summary>
+    public enum BlockPropertyType
+    {
+        Unknown = 0,
+        Text = 2,
+        Date = 8
+    }
+}
