@@ -7,6 +7,9 @@ namespace EPiServerOMAConnector.Common.BusinessLogic
     {
         Unknown = 0,
         Text = 2,
-        Date = 8
+        Image = 3,
+        Date = 8,
+        LongString = 28,
+        XhtmlString = 29
     }
 }

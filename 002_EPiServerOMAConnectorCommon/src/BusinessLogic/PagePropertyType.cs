@@ -22,6 +22,7 @@ namespace EPiServerOMAConnector.Common.BusinessLogic
         /// <summary>
         /// Url is 26. Values 14 to 25 map to no member.
         /// </summary>
-        Url = 26
+        Url = 26,
+        PageType = 27
     }
 }

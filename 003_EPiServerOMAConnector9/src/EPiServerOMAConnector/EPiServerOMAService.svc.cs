@@ -16,17 +16,17 @@ namespace EPiServerOMAConnector
         #region Page Type
         public PageType MigratePageType(UserCredentials userCredentials, PageType pageType)
         {
-            return PageTypeManager.MigratePageType(pageType); 
+            return new PageTypeManager(userCredentials).MigratePageType(pageType); 
         }
 
         public BlockType MigrateBlockType(UserCredentials userCredentials, BlockType blockType)
         {
-            return PageTypeManager.MigrateBlockType(blockType);
+            return new PageTypeManager(userCredentials).MigrateBlockType(blockType);
         }
 
         public PageType GetPageType(UserCredentials userCredentials, Guid pageTypeGuid)
         {
-            return PageTypeManager.GetPageType(pageTypeGuid);
+            return new PageTypeManager(userCredentials).GetPageType(pageTypeGuid);
         }
 
         public BlockType GetBlockType(UserCredentials userCredentials, Guid blockTypeGuid)
@@ -36,7 +36,7 @@ namespace EPiServerOMAConnector
 
         public IList<PageType> GetPageTypeList(UserCredentials userCredentials)
         {
-            return PageTypeManager.GetPageTypeList();
+            return new PageTypeManager(userCredentials).GetPageTypeList();
         }
         public IList<BlockType> GetBlockTypeList(UserCredentials userCredentials)
         {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.Caching;
+using PageType = EPiServer.DataAbstraction.PageType;
 
 namespace EPiServerOMAConnector9.BusinessLogic
 {
@@ -84,20 +85,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
                     }
 
                 }
-                log.Debug("Before updating/creating the fields of page:" + page.Name);
-                foreach (KeyValuePair<string, PageField> pageProperty in pageItem.Properties)
-                {
-                    try
-                    {
-                        log.Debug("Property:" + pageProperty.Key);
-                        AddPoperty(page, pageProperty.Value, true, ContentRepository);
-                    }
-                    catch (Exception e)
-                    {
-                        log.Error("Error in property: " + pageProperty.Key + " ErrorMessage: " + e.Message);
-                    }
-                }
-                log.Debug("After updating/creating the fields of page:" + page.Name);
+                SetProperties(page, pageItem);
                 ContentRepository.Save(page, EPiServer.DataAccess.SaveAction.Publish, AccessLevel.NoAccess);
                 pageItem.Id = page.ContentLink.ID;
                 pageItem.Guid = GetPageGuidById(pageItem.Id);
@@ -113,11 +101,32 @@ namespace EPiServerOMAConnector9.BusinessLogic
 
         public void PopulatePageProperties(Page pageItem)
         {
+            PageData page = ContentRepository.Get<PageData>(new PageReference(GetPageIdByGuid(pageItem.Guid)), new LanguageSelector(pageItem.LanguageCode)).CreateWritableClone() as PageData;
+            SetProperties(page, pageItem);
+            ContentRepository.Save(page, EPiServer.DataAccess.SaveAction.Save, AccessLevel.NoAccess);
+        }
+
+        private void SetProperties(PageData page, Page pageItem)
+        {
+            log.Debug("Before updating/creating the fields of page:" + page.Name);
+            foreach (KeyValuePair<string, PageField> pageProperty in pageItem.Properties)
+            {
+                try
+                {
+                    log.Debug("Property:" + pageProperty.Key);
+                    AddPoperty(page, pageProperty.Value, true, ContentRepository);
+                }
+                catch (Exception e)
+                {
+                    log.Error("Error in property: " + pageProperty.Key + " ErrorMessage: " + e.Message);
+                }
+            }
+            log.Debug("After updating/creating the fields of page:" + page.Name);
         }
 
         public void SaveAndPublish(Page page)
         {
-            PageData pageData = new PageData(new PageReference(page.Id));
+            PageData pageData = DataFactory.Instance.GetPage(new PageReference(page.Id));
             DataFactory.Instance.Save(pageData, EPiServer.DataAccess.SaveAction.Publish);
         }
 
@@ -216,7 +225,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
                 serviced.PageTypeGuid = pagetype.GUID;
                 serviced.PageTypeName = page.PageTypeName;
                 serviced.ParentID = page.ParentLink.ID;
-                serviced.IsFolder = page.Name == PageTypeManager.FOLDER_PAGETYPE_NAME;
+                serviced.IsFolder = page.PageTypeName == PageTypeManager.FOLDER_PAGETYPE_NAME;
                 serviced.ContentPath = page.LinkURL;
                 
                 foreach (PropertyData epiProp in page.Property)
@@ -305,7 +314,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         private PageData CreateEPiPage(PageReference parent, Page pageItem)
         {
             var languageCode = pageItem.LanguageCode ?? "en".ToLower();
-            var pageType = pageItem.IsFolder ? PageTypeManager.GetFolderPageType().ID : CurrentPageTypeRepository.Load(pageItem.PageTypeGuid).ID;
+            var pageType = pageItem.IsFolder ? new PageTypeManager(User).GetFolderPageType().ID : CurrentPageTypeRepository.Load(pageItem.PageTypeGuid).ID;
             var page = ContentRepository.GetDefault<PageData>(parent, pageType, CultureInfo.GetCultureInfo(languageCode));
             page.Name = pageItem.Name;
             return page;

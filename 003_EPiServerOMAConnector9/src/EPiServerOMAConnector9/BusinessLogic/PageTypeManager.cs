@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -13,9 +14,14 @@ using EPiServerOMAConnector.Common.DataContracts;
 
 namespace EPiServerOMAConnector9.BusinessLogic
 {
-  public class PageTypeManager1 : BaseManager
+  public class PageTypeManager : BaseManager
   {
-    public PageTypeManager1(UserCredentials userCredentials) : base(userCredentials) { }
+    /// <summary>
+    /// Name of the page type that folder pages are created with
+    /// </summary>
+    public const string FOLDER_PAGETYPE_NAME = "[OMA] Folder";
+
+    public PageTypeManager(UserCredentials userCredentials) : base(userCredentials) { }
 
     /// <summary>
     /// Creates a new PageType
@@ -42,7 +48,60 @@ namespace EPiServerOMAConnector9.BusinessLogic
       //Adds Page Definations
       if (pageType.PageDefinitions != null)
       {
-        foreach (PageTypeDefinition pageDefinition in pageType.PageDefinitions)
+        AddPropertyDefinitions(newPageType, pageType.PageDefinitions);
+        CurrentPageTypeRepository.Save(newPageType);
+      }
+
+      filename = CreatePageTypeTemplate(pageType);
+      newPageType.FileName = filename;
+      CurrentPageTypeRepository.Save(newPageType);
+
+      return pageType;
+    }
+
+    /// <summary>
+    /// Creates a new BlockType with its property definitions, the way MigratePageType does
+    /// </summary>
+    public BlockType MigrateBlockType(BlockType blockType)
+    {
+      EPiServer.DataAbstraction.BlockType newBlockType = new EPiServer.DataAbstraction.BlockType();
+      newBlockType.Name = blockType.Name;
+      newBlockType.Description = blockType.Description;
+      if (blockType.SortIndex.HasValue)
+        newBlockType.SortOrder = blockType.SortIndex.Value;
+      CurrentBlockTypeRepository.Save(newBlockType);
+
+      if (blockType.BlockDefinitions != null)
+        AddPropertyDefinitions(newBlockType, blockType.BlockDefinitions.Select(definition => new PageTypeDefinition
+        {
+          Name = definition.Name,
+          Caption = definition.Caption,
+          HelpText = definition.HelpText,
+          Guid = definition.Guid,
+          ElementType = definition.ElementType
+        }));
+
+      return blockType;
+    }
+
+    /// <summary>
+    /// Returns the page type that folder pages are created with, creating it when the site has none
+    /// </summary>
+    public EPiServer.DataAbstraction.PageType GetFolderPageType()
+    {
+      EPiServer.DataAbstraction.PageType folderPageType = CurrentPageTypeRepository.Load(FOLDER_PAGETYPE_NAME);
+      if (folderPageType == null)
+      {
+        folderPageType = new EPiServer.DataAbstraction.PageType();
+        folderPageType.Name = FOLDER_PAGETYPE_NAME;
+        CurrentPageTypeRepository.Save(folderPageType);
+      }
+      return folderPageType;
+    }
+
+    private void AddPropertyDefinitions(EPiServer.DataAbstraction.ContentType newPageType, IEnumerable<PageTypeDefinition> pageDefinitions)
+    {
+        foreach (PageTypeDefinition pageDefinition in pageDefinitions)
         {
           EPiServer.DataAbstraction.PropertyDefinition propertyDefinition = new EPiServer.DataAbstraction.PropertyDefinition();
           //Populate fields
@@ -67,14 +126,6 @@ namespace EPiServerOMAConnector9.BusinessLogic
           newPageType.PropertyDefinitions.Add(propertyDefinition);
 
         }
-        CurrentPageTypeRepository.Save(newPageType);
-      }
-
-      filename = CreatePageTypeTemplate(pageType);
-      newPageType.FileName = filename;
-      CurrentPageTypeRepository.Save(newPageType);
-
-      return pageType;
     }
 
     /// <summary>
@@ -172,7 +223,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         if (System.Web.Hosting.HostingEnvironment.IsHosted)
           strpath = System.Web.HttpRuntime.AppDomainAppPath.Replace(@"\", @"/");
         else
-          filePath = Directory.GetCurrentDirectory() + "\\" + pageType.Template.Folder;
+          strpath = Directory.GetCurrentDirectory().Replace(@"\", @"/");
 
         // For user control, alter path
         if (isControl)
