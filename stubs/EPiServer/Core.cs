@@ -117,6 +117,9 @@ namespace EPiServer.Core
     public class ContentArea
     {
         public IList<ContentAreaItem> Items { get; } = new List<ContentAreaItem>();
+
+        /// <summary>The items' content ids, separated by ';'.</summary>
+        public override string ToString() => string.Join(";", Items.Select(item => item.ContentLink.ID));
     }
 
     public class ContentAreaItem

@@ -89,7 +89,7 @@ namespace EPiServerOMAConnector9.PresentationComponents
                         }
                     }
 
-                    container.RenderControl(output);     
+                    control.RenderControl(output);
                 }
             }   
         }    
