@@ -19,6 +19,9 @@ namespace EPiServerOMAConnector.Tests
         public static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../example/site"));
         public static readonly IEPiServerOMAService Service = new ChannelFactory<IEPiServerOMAService>(
             new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(new Uri(Url, "AlvitecEpiserverConnector.svc"))).CreateChannel();
+        // Opened before the tests call it from several threads at once.
+        static Site() => ((IClientChannel)Service).Open();
+
         public static readonly UserCredentials Admin = new UserCredentials { Username = "admin", Password = "admin-secret" };
 
         public static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
