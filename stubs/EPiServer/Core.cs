@@ -68,10 +68,6 @@ namespace EPiServer.Core
 
     public class PageData : ContentData
     {
-        public PageData() { }
-
-        public PageData(PageReference pageLink) { ContentLink = pageLink; }
-
         public string PageName => Name;
         public PageReference PageLink => ContentLink.ToPageReference();
         public Guid PageGuid => ContentGuid;

@@ -1,6 +1,7 @@
 // Stand-in for the EPiServer CMS host (no registry serves it): content types, property
 // definitions, categories and languages, kept in memory.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
@@ -17,7 +18,7 @@ namespace EPiServer.DataAbstraction
         public string Name { get; set; }
         public string Description { get; set; }
         public int SortOrder { get; set; }
-        public List<PropertyDefinition> PropertyDefinitions { get; } = new List<PropertyDefinition>();
+        public SnapshotList<PropertyDefinition> PropertyDefinitions { get; } = new SnapshotList<PropertyDefinition>();
     }
 
     public class PageType : ContentType
@@ -138,7 +139,7 @@ namespace EPiServer.DataAbstraction
         public Guid GUID { get; internal set; }
         public string Name { get; set; }
         public Category Parent { get; }
-        public List<Category> Categories { get; } = new List<Category>();
+        public SnapshotList<Category> Categories { get; } = new SnapshotList<Category>();
     }
 
     public class CategoryRepository
@@ -186,6 +187,35 @@ namespace EPiServer.DataAbstraction
                 _saved.RemoveAll(deleted.Contains);
             }
         }
+    }
+
+    /// <summary>
+    /// A list that readers enumerate as a copy, so that a request that adds to a type or a
+    /// category does not disturb another that reads it.
+    /// </summary>
+    public class SnapshotList<T> : IEnumerable<T>
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public void Add(T item)
+        {
+            lock (_items)
+                _items.Add(item);
+        }
+
+        public void Remove(T item)
+        {
+            lock (_items)
+                _items.Remove(item);
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            lock (_items)
+                return _items.ToList().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class LanguageBranch
