@@ -41,8 +41,6 @@ namespace EPiServer.Core
         string Name { get; set; }
         ContentReference ContentLink { get; set; }
         Guid ContentGuid { get; set; }
-        ContentReference ParentLink { get; set; }
-        int ContentTypeID { get; set; }
     }
 
     /// <summary>Content with the properties of its type's definitions, one object a language.</summary>

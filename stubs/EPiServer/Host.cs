@@ -101,7 +101,7 @@ namespace EPiServer.Web.WebControls
 namespace EPiServer.PlugIn
 {
     [Flags]
-    public enum PlugInArea { None = 0, AdminMenu = 1, AdminConfigMenu = 2 }
+    public enum PlugInArea { AdminMenu = 1, AdminConfigMenu = 2 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class GuiPlugInAttribute : Attribute

@@ -60,12 +60,6 @@ namespace SignInStandIn
             return users;
         }
 
-        public override MembershipUser GetUser(string username, bool userIsOnline)
-        {
-            lock (_users)
-                return username != null && _users.TryGetValue(username, out MembershipUser user) ? user : null;
-        }
-
         public override string ApplicationName { get; set; }
         public override bool EnablePasswordReset => false;
         public override bool EnablePasswordRetrieval => false;
@@ -85,6 +79,7 @@ namespace SignInStandIn
         public override int GetNumberOfUsersOnline() => throw new NotSupportedException();
         public override string GetPassword(string username, string answer) => throw new NotSupportedException();
         public override MembershipUser GetUser(object providerUserKey, bool userIsOnline) => throw new NotSupportedException();
+        public override MembershipUser GetUser(string username, bool userIsOnline) => throw new NotSupportedException();
         public override string GetUserNameByEmail(string email) => throw new NotSupportedException();
         public override string ResetPassword(string username, string answer) => throw new NotSupportedException();
         public override bool UnlockUser(string userName) => throw new NotSupportedException();
@@ -102,8 +97,6 @@ namespace SignInStandIn
 
         public override string[] GetAllRoles() => _roles.ToArray();
 
-        public override bool RoleExists(string roleName) => _roles.Contains(roleName);
-
         public override string ApplicationName { get; set; }
         public override void AddUsersToRoles(string[] usernames, string[] roleNames) => throw new NotSupportedException();
         public override void CreateRole(string roleName) => throw new NotSupportedException();
@@ -113,5 +106,6 @@ namespace SignInStandIn
         public override string[] GetUsersInRole(string roleName) => throw new NotSupportedException();
         public override bool IsUserInRole(string username, string roleName) => throw new NotSupportedException();
         public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames) => throw new NotSupportedException();
+        public override bool RoleExists(string roleName) => throw new NotSupportedException();
     }
 }
