@@ -58,6 +58,8 @@ namespace EPiServer.Core
         {
             var clone = (ContentData)MemberwiseClone();
             clone.Property = new PropertyDataCollection();
+            if (clone is PageData page)
+                page.Category = new CategoryList(page.Category);
             foreach (PropertyData property in Property)
                 clone.Property.Add(new PropertyData { Name = property.Name, Value = property.Value, PropertyDefinitionID = property.PropertyDefinitionID });
             return clone;
@@ -91,7 +93,12 @@ namespace EPiServer.Core
         public string Url { get; set; }
     }
 
-    public class CategoryList : List<int> { }
+    public class CategoryList : List<int>
+    {
+        public CategoryList() { }
+
+        public CategoryList(IEnumerable<int> categories) : base(categories) { }
+    }
 
     public class PropertyData
     {
