@@ -58,13 +58,13 @@ namespace EPiServer
 
         public T Get<T>(ContentReference contentLink) where T : IContent => Get<T>(contentLink, null);
 
-        /// <summary>Null when the store has no such content, or not in that language.</summary>
+        /// <summary>Throws, as the CMS does, when the store has no such content; null when it has none in that language.</summary>
         public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContent
         {
             lock (_versions)
             {
                 if (!_versions.TryGetValue(contentLink.ID, out List<ContentData> versions))
-                    return default(T);
+                    throw new KeyNotFoundException("The store has no content with id " + contentLink.ID);
                 ContentData content = selector?.LanguageBranch == null ? versions[0] : versions.FirstOrDefault(v => SameLanguage(v.LanguageBranch, selector.LanguageBranch));
                 return content is T found ? found : default(T);
             }
@@ -106,10 +106,12 @@ namespace EPiServer
             return children;
         }
 
-        /// <summary>New content gets its id and Guid, on the saved object too; a saved language version replaces the one before.</summary>
+        /// <summary>New content gets its id and Guid, on the saved object too; a saved language version replaces the one before; a page needs a page type, as in the CMS.</summary>
         public ContentReference Save(IContent content, SaveAction action, AccessLevel access = AccessLevel.NoAccess)
         {
             var data = (ContentData)content;
+            if (data is PageData && ContentTypes.Load(data.ContentTypeID) == null)
+                throw new InvalidOperationException("A page is saved only with a page type");
             lock (_versions)
             {
                 if (data.ContentLink.ID == 0)

@@ -2,6 +2,7 @@
 // site settings, security and plug-in types that the connector and its templates use.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web.Security;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
@@ -62,7 +63,7 @@ namespace EPiServer.Web
     public static class PermanentLinkUtility
     {
         public static Guid FindGuid(ContentReference contentLink) =>
-            DataFactory.Instance.Get<IContent>(contentLink)?.ContentGuid ?? Guid.Empty;
+            DataFactory.Instance.LanguagesOf(contentLink).Any() ? DataFactory.Instance.Get<IContent>(contentLink).ContentGuid : Guid.Empty;
 
         /// <summary>The empty reference (ID 0) for a Guid that the store lacks.</summary>
         public static ContentReference FindContentReference(Guid contentGuid) => DataFactory.Instance.Find(contentGuid);

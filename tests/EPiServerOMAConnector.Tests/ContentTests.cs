@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.ServiceModel;
 using EPiServerOMAConnector.Common.BusinessLogic;
 using EPiServerOMAConnector.Common.DataContracts;
 using Xunit;
@@ -28,6 +29,10 @@ namespace EPiServerOMAConnector.Tests
             Assert.Equal("Second", read.Properties["Heading"].Value);
             Assert.Equal("2015-03-01", read.Properties["Published"].Value);
             Assert.Equal("1", read.Properties["Heading"].ElementType);
+
+            Page withNewGuid = Service.CreatePage(Admin, new Page { Guid = Guid.NewGuid(), Name = "Given guid", PageTypeGuid = ArticleType, ParentGuid = Root, LanguageCode = "en" });
+            Assert.Equal("Given guid", Service.GetPageById(Admin, withNewGuid.Id, false).Name);
+            Assert.ThrowsAny<FaultException>(() => NewPage(Guid.NewGuid(), Root));
         }
 
         [Fact]

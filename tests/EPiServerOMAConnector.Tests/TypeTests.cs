@@ -31,7 +31,7 @@ namespace EPiServerOMAConnector.Tests
                 NewPageType("[Migrated] " + name + directive, new PageTypeTemplate
                 {
                     Name = "Main",
-                    Folder = "Templates/Pages/",
+                    Folder = directive == "Page" ? Path.Combine(Folder, "Templates/Pages/") : "Templates/Pages/",
                     Content = "<%@ " + directive + " Language=\"C#\" CodeFile=\"[@codefile]\" Inherits=\"[@inherits]\" %>"
                 });
 

@@ -116,6 +116,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
             catch (Exception e1) {
                 Console.WriteLine(e1.Message);
                 log.Error("Exception in creating blockItem:" + e1.Message);
+                throw;
             }
 
 

@@ -71,6 +71,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         {
             Dictionary<string, string> mediaFolders = new Dictionary<string, string>();           
             Dictionary<int, string> mediaAssetsReferences = new Dictionary<int, string>();
+            AddDictionaryFiles(SiteDefinition.Current.GlobalAssetsRoot, mediaFolders, string.Empty);
             BuildFolderPath(SiteDefinition.Current.GlobalAssetsRoot, mediaFolders, mediaAssetsReferences);
             return mediaFolders;
         }

@@ -71,7 +71,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
                 }
                 else
                 {
-                    Page existingPage = GetPageById(GetPageIdByGuid(pageItem.Guid), false, pageItem.LanguageCode);
+                    Page existingPage = GetPageIdByGuid(pageItem.Guid) == -1 ? new Page() : GetPageById(GetPageIdByGuid(pageItem.Guid), false, pageItem.LanguageCode);
                     if (existingPage.Guid == Guid.Empty)
                     {
                         page = CreateEPiPage(parent, pageItem);
@@ -94,6 +94,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
             {
                 Console.WriteLine(ex.Message);
                 log.Error("Exception in creating pageItem:" + ex.Message);
+                throw;
             }
 
             return pageItem;
@@ -280,7 +281,10 @@ namespace EPiServerOMAConnector9.BusinessLogic
                         }
                         else
                         {
-                            ContentArea ca = ContentAreaCache[containerPageGuid.ToString()][contentAreaName];
+                            ContentArea ca;
+                            Dictionary<string, ContentArea> pageAreas;
+                            if (ContentAreaCache == null || !ContentAreaCache.TryGetValue(containerPageGuid.ToString(), out pageAreas) || !pageAreas.TryGetValue(contentAreaName, out ca))
+                                ca = prop.Value as ContentArea;
                             ca.Items.Add(new ContentAreaItem { ContentLink = new ContentReference(GetPageIdByGuid(refBlockGuid)) });
                             prop.Value = ca;
                         }

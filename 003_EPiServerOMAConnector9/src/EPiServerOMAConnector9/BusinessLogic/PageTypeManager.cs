@@ -136,7 +136,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
     public PageType GetPageType(string name)
     {
       EPiServer.DataAbstraction.PageType pageType = CurrentPageTypeRepository.Load(name) as EPiServer.DataAbstraction.PageType;
-      return LoadPageType(pageType);
+      return pageType == null ? null : LoadPageType(pageType);
     }
 
     public PageType GetPageType(Guid pageTypeGuid)
@@ -258,20 +258,23 @@ namespace EPiServerOMAConnector9.BusinessLogic
           // Write template file
           try
           {
-            System.IO.FileStream fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
-            System.IO.StreamWriter streamWriter = new StreamWriter(fileStream);
-            streamWriter.Write(pageType.Template.Content);
-            streamWriter.Flush();
-            streamWriter.Close();
+            using (System.IO.FileStream fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
+            using (System.IO.StreamWriter streamWriter = new StreamWriter(fileStream))
+            {
+              streamWriter.Write(pageType.Template.Content);
+              streamWriter.Flush();
+              streamWriter.Close();
 
-            fileStream.Close();
+              fileStream.Close();
+            }
           }
           catch (Exception ex)
           {
             log.Error(String.Format("EPiServerOMAService error while creating template file {0}", filePath), ex);
+            return String.Empty;
           }
         }
-        CreatePageTypeCodeBehind(filePath, fileName);
+        CreatePageTypeCodeBehind(filePath, respath, fileName);
         if (respath.IndexOf('/') == 0)
           return respath;
         else
@@ -284,9 +287,10 @@ namespace EPiServerOMAConnector9.BusinessLogic
     /// Creates Pages' Template CodeBehind if aspx get defined as inherits
     /// </summary>
     /// <param name="filePath">path of the template file</param>
+    /// <param name="resPath">path of the template file under the application root, which its inherits value is made from</param>
     /// <param name="aspxFileName">file name of the template, including its extension</param>
     /// <returns></returns>
-    private bool CreatePageTypeCodeBehind(string filePath, string aspxFileName)
+    private bool CreatePageTypeCodeBehind(string filePath, string resPath, string aspxFileName)
     {
 
       bool isControl = filePath.Contains(".ascx");
@@ -297,7 +301,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
       stringbuilder.AppendLine("using EPiServer.Web.WebControls;");
 
       stringbuilder.AppendLine("@namespace");
-      string classname = filePath.Replace(aspxFileName, string.Empty).Replace(" ", string.Empty).Replace("/", " ").Trim().Replace("~", string.Empty).Replace(" ", ".")
+      string classname = resPath.Replace(aspxFileName, string.Empty).Replace(" ", string.Empty).Replace("/", " ").Trim().Replace("~", string.Empty).Replace(" ", ".")
                         .Replace("-", string.Empty).Replace("_", string.Empty);
 
       if (classname.EndsWith("."))
@@ -350,12 +354,14 @@ namespace EPiServerOMAConnector9.BusinessLogic
         // Write codebehind file
         try
         {
-          System.IO.FileStream fileStream = new System.IO.FileStream(writepath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
-          System.IO.StreamWriter streamWriter = new StreamWriter(fileStream);
-          streamWriter.Write(writestring);
-          streamWriter.Flush();
-          streamWriter.Close();
-          fileStream.Close();
+          using (System.IO.FileStream fileStream = new System.IO.FileStream(writepath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
+          using (System.IO.StreamWriter streamWriter = new StreamWriter(fileStream))
+          {
+            streamWriter.Write(writestring);
+            streamWriter.Flush();
+            streamWriter.Close();
+            fileStream.Close();
+          }
         }
         catch (Exception ex)
         {
