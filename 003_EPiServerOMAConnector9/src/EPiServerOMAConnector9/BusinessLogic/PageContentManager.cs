@@ -71,14 +71,15 @@ namespace EPiServerOMAConnector9.BusinessLogic
                 }
                 else
                 {
-                    Page existingPage = GetPageIdByGuid(pageItem.Guid) == -1 ? new Page() : GetPageById(GetPageIdByGuid(pageItem.Guid), false, pageItem.LanguageCode);
+                    int existingId = GetPageIdByGuid(pageItem.Guid);
+                    Page existingPage = existingId == -1 ? new Page() : GetPageById(existingId, false, pageItem.LanguageCode);
                     if (existingPage.Guid == Guid.Empty)
                     {
                         page = CreateEPiPage(parent, pageItem);
                     }
                     else
                     {
-                        PageReference pageRef = new PageReference(GetPageIdByGuid(pageItem.Guid));
+                        PageReference pageRef = new PageReference(existingId);
                         page = ContentRepository.Get<PageData>(pageRef, new LanguageSelector(pageItem.LanguageCode)).CreateWritableClone() as PageData;
                         page.Name = pageItem.Name;
                         page.URLSegment = String.Empty;
