@@ -10,9 +10,9 @@ fastcgi_port=${FASTCGI_PORT:-9000}
 
 dotnet build "$here/.." -nologo -v q
 mkdir -p "$site/bin" "$site/Plugins"
-cp "$here"/../003_EPiServerOMAConnector9/bin/Debug/net48/*.dll "$here"/../001_AlvitecEpiserverAddonsEpiserverC/bin/Debug/net48/Alvitec.*.dll "$site/bin/"
-cp "$here/../001_AlvitecEpiserverAddonsEpiserverC/src/AlvitecEpiserverConnector.svc" "$site/"
-cp "$here/../001_AlvitecEpiserverAddonsEpiserverC/src/AlvitecEpiserverConnector.aspx" "$site/Plugins/"
+cp "$here"/../EPiServerOMAConnector9/bin/Debug/net48/*.dll "$here"/../Alvitec.Episerver.Addons.EpiserverConnector/bin/Debug/net48/Alvitec.*.dll "$site/bin/"
+cp "$here/../Alvitec.Episerver.Addons.EpiserverConnector/src/AlvitecEpiserverConnector.svc" "$site/"
+cp "$here/../Alvitec.Episerver.Addons.EpiserverConnector/src/AlvitecEpiserverConnector.aspx" "$site/Plugins/"
 
 run=$(mktemp -d)
 cat > "$run/nginx.conf" <<CONF
