@@ -77,32 +77,32 @@ namespace EPiServerOMAConnector
 
         public Category GetCategory(UserCredentials userCredentials, Guid categoryGuid)
         {
-            CategoryManager CategoryManager = new CategoryManager(userCredentials);
-            return CategoryManager.GetCategory(categoryGuid);
+            CategoryManager categoryManager = new CategoryManager(userCredentials);
+            return categoryManager.GetCategory(categoryGuid);
         }
 
         public IList<Category> GetCategoryList(UserCredentials userCredentials)
         {
-            CategoryManager CategoryManager = new CategoryManager(userCredentials);
-            return CategoryManager.GetCategoryList();
+            CategoryManager categoryManager = new CategoryManager(userCredentials);
+            return categoryManager.GetCategoryList();
         }
 
         public IList<Category> GetCategoryFlatList(UserCredentials userCredentials)
         {
-            CategoryManager CategoryManager = new CategoryManager(userCredentials);
-            return CategoryManager.GetCategoryFlatList();
+            CategoryManager categoryManager = new CategoryManager(userCredentials);
+            return categoryManager.GetCategoryFlatList();
         }
 
         public Category MigrateCategory(UserCredentials userCredentials, Category category)
         {
-            CategoryManager CategoryManager = new CategoryManager(userCredentials);
-            return CategoryManager.MigrateCategory(category);
+            CategoryManager categoryManager = new CategoryManager(userCredentials);
+            return categoryManager.MigrateCategory(category);
         }
 
         public void DeleteCategory(UserCredentials userCredentials, Category category)
         {
-            CategoryManager CategoryManager = new CategoryManager(userCredentials);
-            CategoryManager.DeleteCategory(category);
+            CategoryManager categoryManager = new CategoryManager(userCredentials);
+            categoryManager.DeleteCategory(category);
         }
         #endregion
 
@@ -179,8 +179,8 @@ namespace EPiServerOMAConnector
 
         public Dictionary<string, string> GetGlobalAssetsFolder()
         {
-            MediaManager _mediaManager = new MediaManager();
-            return _mediaManager.GetGlobalAssetsFolder();
+            MediaManager mediaManager = new MediaManager();
+            return mediaManager.GetGlobalAssetsFolder();
         }
         #endregion
 

@@ -24,25 +24,25 @@ namespace EPiServerOMAConnector9.BusinessLogic
         public static BlockType GetBlockType(Guid guid)
         {
             var blocktype = _contentTypeRepository.Load(guid);
-            return ToEpiBlockType(blocktype);
+            return ToGenericBlockType(blocktype);
         }
 
         /// <summary>
         /// to convert epi server blockType to OMA blockType.
         /// </summary>
-        private static BlockType ToEpiBlockType(ContentType blockType)
+        private static BlockType ToGenericBlockType(ContentType blockType)
         {
-            BlockType epiBlockType = new BlockType();
+            BlockType genericBlockType = new BlockType();
 
             var nameParts = SplitName(blockType.Name);
-            epiBlockType.FolderName = nameParts.Key;
-            epiBlockType.Name = nameParts.Value;
-            epiBlockType.Description = blockType.Description;
-            epiBlockType.Guid = blockType.GUID;
-            epiBlockType.Id = blockType.ID;
-            epiBlockType.BlockDefinitions = blockType.PropertyDefinitions.Select(ToGenericPropertyBlocks).ToList();
+            genericBlockType.FolderName = nameParts.Key;
+            genericBlockType.Name = nameParts.Value;
+            genericBlockType.Description = blockType.Description;
+            genericBlockType.Guid = blockType.GUID;
+            genericBlockType.Id = blockType.ID;
+            genericBlockType.BlockDefinitions = blockType.PropertyDefinitions.Select(ToGenericPropertyBlocks).ToList();
 
-            return epiBlockType;
+            return genericBlockType;
         }
 
         private static BlockTypeDefinition ToGenericPropertyBlocks(PropertyDefinition definition)
@@ -51,15 +51,15 @@ namespace EPiServerOMAConnector9.BusinessLogic
             {
                 return null;
             }
-            BlockTypeDefinition epiBlockProperty = new BlockTypeDefinition();
-            epiBlockProperty.Name = definition.EditCaption;
-            epiBlockProperty.HelpText = definition.HelpText;
-            epiBlockProperty.Caption = definition.EditCaption;
-            epiBlockProperty.DefaultValue = definition.DefaultValue;
-            epiBlockProperty.Guid = PropertyTypeTranslator.ToGuid(definition.ID);
-            epiBlockProperty.ElementType = PropertyTypeTranslator.ToGeneric(definition.Type.ID);
+            BlockTypeDefinition genericBlockProperty = new BlockTypeDefinition();
+            genericBlockProperty.Name = definition.EditCaption;
+            genericBlockProperty.HelpText = definition.HelpText;
+            genericBlockProperty.Caption = definition.EditCaption;
+            genericBlockProperty.DefaultValue = definition.DefaultValue;
+            genericBlockProperty.Guid = PropertyTypeTranslator.ToGuid(definition.ID);
+            genericBlockProperty.ElementType = PropertyTypeTranslator.ToGeneric(definition.Type.ID);
 
-            return epiBlockProperty;
+            return genericBlockProperty;
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         {
             var allBlockTypes = _contentTypeRepository.List().OfType<EPiServer.DataAbstraction.BlockType>();
 
-            return allBlockTypes.Select(ToEpiBlockType).ToList();
+            return allBlockTypes.Select(ToGenericBlockType).ToList();
         }
 
         /// <summary>
@@ -161,9 +161,9 @@ namespace EPiServerOMAConnector9.BusinessLogic
             
             var propertyName = property.Name.Replace(" ", "");
 			//get only the properties that we need to update
-			var isExistingProperty = block.Property.FirstOrDefault(s => s.Name.ToLower() == propertyName.ToLower());
+			var existingProperty = block.Property.FirstOrDefault(s => s.Name.ToLower() == propertyName.ToLower());
 
-			if (isExistingProperty != null)
+			if (existingProperty != null)
 			{
 				//set the values
 				var propertyType = (BlockPropertyType)int.Parse(property.ElementType);

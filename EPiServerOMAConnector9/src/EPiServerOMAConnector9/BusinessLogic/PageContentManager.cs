@@ -32,7 +32,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
 
         public PageContentManager(UserCredentials userCredentials) : base(userCredentials) { }
 
-        protected void AddPoperty(PageData page, PageField property, bool isNew, IContentRepository contentRepository)
+        protected void AddProperty(PageData page, PageField property, bool isNew, IContentRepository contentRepository)
         {
             string propertyName = property.Name.Replace(" ", "");
             PropertyData p = page.Property.FirstOrDefault(s => s.Name.ToLower() == propertyName.ToLower());
@@ -116,7 +116,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
                 try
                 {
                     log.Debug("Property:" + pageProperty.Key);
-                    AddPoperty(page, pageProperty.Value, true, ContentRepository);
+                    AddProperty(page, pageProperty.Value, true, ContentRepository);
                 }
                 catch (Exception e)
                 {

@@ -45,7 +45,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
 
 
       string filename;
-      //Adds Page Definations
+      //Adds Page Definitions
       if (pageType.PageDefinitions != null)
       {
         AddPropertyDefinitions(newPageType, pageType.PageDefinitions);
@@ -118,9 +118,9 @@ namespace EPiServerOMAConnector9.BusinessLogic
           pageDefinitionType.ID = pageDefinition.ElementType;
           propertyDefinition.Type = pageDefinitionType;
 
-          EPiServer.DataAbstraction.TabDefinition tabDefination = new EPiServer.DataAbstraction.TabDefinition();
-          tabDefination.ID = 0;
-          propertyDefinition.Tab = tabDefination;
+          EPiServer.DataAbstraction.TabDefinition tabDefinition = new EPiServer.DataAbstraction.TabDefinition();
+          tabDefinition.ID = 0;
+          propertyDefinition.Tab = tabDefinition;
 
           CurrentPropertyDefinitionRepository.Save(propertyDefinition);
           newPageType.PropertyDefinitions.Add(propertyDefinition);

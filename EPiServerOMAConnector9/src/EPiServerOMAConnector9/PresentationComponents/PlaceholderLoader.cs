@@ -33,7 +33,7 @@ namespace EPiServerOMAConnector9.PresentationComponents
             var splitElements = elements.Split(";".ToCharArray());
             if (splitElements.Length < 1) return ;
 
-            foreach (string ID in splitElements)
+            foreach (string element in splitElements)
             {
                 try
                 {
@@ -41,12 +41,12 @@ namespace EPiServerOMAConnector9.PresentationComponents
 
                     try
                     {
-                        Guid guid = new Guid(ID);
+                        Guid guid = new Guid(element);
                         content = PermanentLinkUtility.FindContentReference(guid);
                     }
                     catch (Exception)
                     {
-                        string pageId = ID;
+                        string pageId = element;
                         content = new PageReference(pageId);
                     }
 
@@ -100,7 +100,7 @@ namespace EPiServerOMAConnector9.PresentationComponents
             Controls.Add(new PlaceHolder());
         }
 
-        private UserControl LoadControl(string UserControlPath, params object[] constructorParameters)
+        private UserControl LoadControl(string userControlPath, params object[] constructorParameters)
         {
             List<Type> constParamTypes = new List<Type>();
             foreach (object constParam in constructorParameters)
@@ -114,7 +114,7 @@ namespace EPiServerOMAConnector9.PresentationComponents
 
             if (constParamTypes == null || constParamTypes.Count == 0) return null;
 
-            UserControl ctl = Page.LoadControl(UserControlPath) as UserControl;
+            UserControl ctl = Page.LoadControl(userControlPath) as UserControl;
 
             // Find the relevant constructor
             ConstructorInfo constructor = ctl.GetType().BaseType.GetConstructor(constParamTypes.ToArray());
