@@ -140,7 +140,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         {
 
             
-            var languageCode = blockItem.LanguageCode ?? "en".ToLower();
+            var languageCode = blockItem.LanguageCode ?? "en";
             
             
 

@@ -318,7 +318,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
 
         private PageData CreateEPiPage(PageReference parent, Page pageItem)
         {
-            var languageCode = pageItem.LanguageCode ?? "en".ToLower();
+            var languageCode = pageItem.LanguageCode ?? "en";
             var pageType = pageItem.IsFolder ? new PageTypeManager(User).GetFolderPageType().ID : CurrentPageTypeRepository.Load(pageItem.PageTypeGuid).ID;
             var page = ContentRepository.GetDefault<PageData>(parent, pageType, CultureInfo.GetCultureInfo(languageCode));
             page.Name = pageItem.Name;

@@ -44,7 +44,6 @@ namespace EPiServerOMAConnector9.BusinessLogic
       CurrentPageTypeRepository.Save(newPageType);
 
 
-      string filename;
       //Adds Page Definitions
       if (pageType.PageDefinitions != null)
       {
@@ -52,8 +51,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
         CurrentPageTypeRepository.Save(newPageType);
       }
 
-      filename = CreatePageTypeTemplate(pageType);
-      newPageType.FileName = filename;
+      newPageType.FileName = CreatePageTypeTemplate(pageType);
       CurrentPageTypeRepository.Save(newPageType);
 
       return pageType;
@@ -135,13 +133,13 @@ namespace EPiServerOMAConnector9.BusinessLogic
     /// <returns></returns>
     public PageType GetPageType(string name)
     {
-      EPiServer.DataAbstraction.PageType pageType = CurrentPageTypeRepository.Load(name) as EPiServer.DataAbstraction.PageType;
+      EPiServer.DataAbstraction.PageType pageType = CurrentPageTypeRepository.Load(name);
       return pageType == null ? null : LoadPageType(pageType);
     }
 
     public PageType GetPageType(Guid pageTypeGuid)
     {
-      EPiServer.DataAbstraction.PageType pageType = CurrentPageTypeRepository.Load(pageTypeGuid) as EPiServer.DataAbstraction.PageType;
+      EPiServer.DataAbstraction.PageType pageType = CurrentPageTypeRepository.Load(pageTypeGuid);
       return LoadPageType(pageType);
     }
 
@@ -154,7 +152,7 @@ namespace EPiServerOMAConnector9.BusinessLogic
       // create list
       List<PageType> pageTypeList = new List<PageType>();
       // fill list
-      IEnumerable<EPiServer.DataAbstraction.PageType> epiPageTypeList = CurrentPageTypeRepository.List() as IEnumerable<EPiServer.DataAbstraction.PageType>;
+      IEnumerable<EPiServer.DataAbstraction.PageType> epiPageTypeList = CurrentPageTypeRepository.List();
       foreach (EPiServer.DataAbstraction.PageType epiPageType in epiPageTypeList)
       {
         PageType pageType = new PageType();
@@ -376,15 +374,15 @@ namespace EPiServerOMAConnector9.BusinessLogic
     {
       StringBuilder strbuilder = new StringBuilder();
       //Empty Constructor
-      strbuilder.AppendLine(String.Format("//Empty constructor"));
+      strbuilder.AppendLine("//Empty constructor");
       strbuilder.AppendLine(String.Format("public {0}() {{}}", classname));
 
       //Constructor including remote pageid reference
-      strbuilder.AppendLine(String.Format("//Constructor with remote pageid reference"));
+      strbuilder.AppendLine("//Constructor with remote pageid reference");
       strbuilder.AppendLine(String.Format("public {0}(string id) {{", classname));
-      strbuilder.AppendLine(String.Format("int page;"));
-      strbuilder.AppendLine(String.Format("if (int.TryParse(id, out page)){{"));
-      strbuilder.AppendLine(String.Format("PageID = page;"));
+      strbuilder.AppendLine("int page;");
+      strbuilder.AppendLine("if (int.TryParse(id, out page)){");
+      strbuilder.AppendLine("PageID = page;");
       strbuilder.AppendLine("RemotePage = new PageReference(PageID);}}");
 
       return strbuilder.ToString();

@@ -46,8 +46,7 @@ namespace EPiServerOMAConnector9.PresentationComponents
                     }
                     catch (Exception)
                     {
-                        string pageId = element;
-                        content = new PageReference(pageId);
+                        content = new PageReference(element);
                     }
 
                     var contentData = DataFactory.Instance.GetPage(content.ToPageReference());
